@@ -40,10 +40,13 @@ namespace cyreVex.Framework
                 XmlDocument[] xDoc = {mServerList};
 
 
-                // A type that appears under several va-servertype elements is queried once per
-                // occurrence, and its results are merged again.
+                // GetServerInfo gives a type once per listed server; each type is queried once,
+                // since its provider reads all of its servers from the filter.
+                ArrayList queried = new ArrayList();
                 foreach (String server in a_servers)
                 {
+                    if (queried.Contains(server)) continue;
+                    queried.Add(server);
                     Type mType = ProviderManager.Providers[server].GetType();
                     MethodInfo mInfo = mType.GetMethod("GetData");
                     // A listed type with no configured provider makes the indexer return null, so
@@ -60,10 +63,10 @@ namespace cyreVex.Framework
             catch (Exception ex)
             {
                 // Reflection wraps errors from the invoked method in an inner exception; that
-                // inner exception is cast to vaCustomException and rethrown with this trace.
+                // inner exception is rethrown as a vaCustomException with this trace.
                 if (ex.InnerException != null)
                 {
-                    vaCustomException ca = (vaCustomException) ex.InnerException;
+                    vaCustomException ca = ex.InnerException as vaCustomException ?? new vaCustomException(ex.InnerException, mClassName, "CreateData");
                     ca.AddTrace(mClassName, "CreateData");
                     throw ca;
                 }
@@ -94,7 +97,7 @@ namespace cyreVex.Framework
             {
                 if (ex.InnerException != null)
                 {
-                    vaCustomException ca = (vaCustomException)ex.InnerException;
+                    vaCustomException ca = ex.InnerException as vaCustomException ?? new vaCustomException(ex.InnerException, mClassName, "GetSchema");
                     ca.AddTrace(mClassName, "GetSchema");
                     throw ca;
                 }

@@ -217,12 +217,13 @@ namespace cyreVex.Providers
 
                         if (vaServer.ParentNode.Attributes.GetNamedItem("type").Value.ToString() == "SCOM")
                         {
-                            // Each SCOM server reconnects and rebuilds the result, so with several
-                            // servers only the last server's tables are returned.
+                            // Each SCOM server's tables are merged into the result, so rows of
+                            // tables with the same name add up across servers.
                             vaConnectServer(vaConnection);
-                            createData(FilterXML);
+                            objDataSet.Merge(createData(FilterXML));
                         }
                     }
+                    _dsCurrentDataset = objDataSet;
 
                 }
                 else
@@ -265,8 +266,7 @@ namespace cyreVex.Providers
                 XmlNodeList vaConfigFields;
                 XmlNodeList FilterXML_Fields = FilterXML.SelectNodes("/cyreVex/va-servertype[@type='SCOM']/va-filter/va-field");
                 DataTable objDataTable = new DataTable();
-                // The result set is replaced on every call, which discards data from earlier
-                // servers.
+                // A new result set per server; GetData merges them.
                 _dsCurrentDataset = new DataSet();
 
                 foreach (XmlNode vaFilter in FilterXML_Fields)
