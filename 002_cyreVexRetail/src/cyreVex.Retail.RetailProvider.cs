@@ -314,6 +314,18 @@ namespace cyreVex.Retail
         }
 
         /// <summary>
+        /// Overrides the ServerProvider.GetSchema() method.
+        /// </summary>
+        /// <returns>Returns the Retail configuration file, whose fields are the supported tables.</returns>
+        public override string GetSchema()
+        {
+            XmlDocument getXML = new XmlDocument();
+            getXML.Load(configfilepath);
+
+            return getXML.OuterXml;
+        }
+
+        /// <summary>
         /// Takes data from the Retail server.
         /// </summary>
         /// <param name="FilterXML">Xmldocument supplied containing appropriate filters to be applied.</param>
@@ -339,7 +351,7 @@ namespace cyreVex.Retail
                         {
                             tableNames.Add(FieldNode.Attributes.GetNamedItem("filtername").Value);
                         }
-                        dsrt.Tables.Add(RetrieveData(tableNode.Attributes.GetNamedItem("fieldname").Value, tableNames));//Method to get the Retrieved data from the Retail database.                        
+                        dsrt.Merge(RetrieveData(tableNode.Attributes.GetNamedItem("fieldname").Value, tableNames));//Method to get the Retrieved data from the Retail database; each server's rows are merged into the table of that name.
                         tableNames.Clear();
                     }
                 }
