@@ -37,6 +37,13 @@ namespace cyreVex.Tests
                 AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
                 setup.ApplicationBase = baseDirectory + Path.DirectorySeparatorChar;
             }
+            // The add-in's install step: Utilities.AppPath finds the add-in's folder through this value.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Visio\\Addins\\cyreVex.ServerDataAddIn")
+                .SetValue("Manifest", AppDomain.CurrentDomain.BaseDirectory + "cyreVex.ServerDataAddIn.vsto|vstolocal");
+            // The log, settings and event log go under the test's folder, not the user's.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "eventlog"));
             Environment.SetEnvironmentVariable("SCOM_DATA_DIR", Path.Combine(Root, "stubs", "data", "scom"));
             Environment.SetEnvironmentVariable("SCCM_DATA_DIR", Path.Combine(Root, "stubs", "data", "sccm"));
         }

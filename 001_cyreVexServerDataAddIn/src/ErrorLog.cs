@@ -77,8 +77,8 @@ namespace cyreVex.ServerDataAddIn
                     {
                     sb.Append("\nError Method     : " + exception.TargetSite.Name.ToString());
                     }
-                sb.Append("\nError Date        : " + DateTime.Now.ToLongTimeString());
-                sb.Append("\nError Time        : " + DateTime.Now.ToShortDateString());
+                sb.Append("\nError Date        : " + DateTime.Now.ToShortDateString());
+                sb.Append("\nError Time        : " + DateTime.Now.ToLongTimeString());
                 if (exception.Message != null)
                     {
                     sb.Append("\nError Message     : " + exception.Message.ToString().Trim());
@@ -122,8 +122,8 @@ namespace cyreVex.ServerDataAddIn
                     {
                     sb.Append("\nError Method     : " + exception.TargetSite.Name.ToString());
                     }
-                sb.Append("\nError Date        : " + DateTime.Now.ToLongTimeString());
-                sb.Append("\nError Time        : " + DateTime.Now.ToShortDateString());
+                sb.Append("\nError Date        : " + DateTime.Now.ToShortDateString());
+                sb.Append("\nError Time        : " + DateTime.Now.ToLongTimeString());
                 if (exception.Message != null)
                     {
                     sb.Append("\nError Message     : " + exception.Message.ToString().Trim());
@@ -237,6 +237,19 @@ namespace cyreVex.ServerDataAddIn
                 {
                 DisplayErrorMessage(error);
                 }
+            }
+
+        /// <summary>
+        /// Adds the log entry with a log option given as vaLogLocationEnum or MessageType.
+        /// </summary>
+        public static void AddLogEntry(System.Exception err, Enum logOption, bool app)
+            {
+            AddLogEntry(err, Convert.ToInt32(logOption), app);
+            }
+
+        public static void AddLogEntry(vaCustomException vaCustomErr, Enum logOption, bool app)
+            {
+            AddLogEntry(vaCustomErr, Convert.ToInt32(logOption), app);
             }
 
         /// <summary>

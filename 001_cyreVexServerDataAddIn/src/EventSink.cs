@@ -68,6 +68,41 @@ namespace cyreVex.ServerDataAddIn
             ribbonMenu = ribbon;
         }
 
+        /// <summary>
+        /// Visio calls this for every advised event; the source is the application, the subject the
+        /// document of a document event. The first event ties this sink to its application.
+        /// </summary>
+        public object VisEventProc(short eventCode, object source, int eventID, int eventSeqNum, object subject, object moreInfo)
+        {
+            if (vsoApplication == null)
+            {
+                vsoApplication = (Microsoft.Office.Interop.Visio.Application)source;
+                vsoApplication.DocumentSaved += new EApplication_DocumentSavedEventHandler(vsoApplication_DocumentSaved);
+                vsoApplication.PageAdded += new EApplication_PageAddedEventHandler(vsoApplication_PageAdded);
+                vsoApplication.BeforeQuit += new EApplication_BeforeQuitEventHandler(vsoApplication_BeforeQuit);
+                addMenu();
+            }
+            switch (eventCode)
+            {
+                case (short)VisEventCodes.visEvtCodeDocCreate:
+                case (short)VisEventCodes.visEvtCodeDocOpen:
+                    applicationObject_DocumentCreatedOpened((Document)subject);
+                    break;
+                case (short)VisEventCodes.visEvtDel + (short)VisEventCodes.visEvtDoc:
+                    applicationObject_BeforeDocumentClose((Document)subject);
+                    break;
+                case (short)VisEventCodes.visEvtApp + (short)VisEventCodes.visEvtMarker:
+                    handleMarkerEvent();
+                    break;
+            }
+            return null;
+        }
+
+        private void vsoApplication_BeforeQuit(Microsoft.Office.Interop.Visio.Application app)
+        {
+            deleteMenu();
+        }
+
         private void vsoApplication_PageAdded(Microsoft.Office.Interop.Visio.Page Page)
         {
             Microsoft.Office.Interop.Visio.Page ActivePage = Page as Microsoft.Office.Interop.Visio.Page;
@@ -361,6 +396,42 @@ namespace cyreVex.ServerDataAddIn
                 vaCustomException unMagex = new vaCustomException(ex, mClassName, "ConnectToServerData");
                 throw unMagex;
             }
+        }
+
+        /// <summary>
+        /// Builds the "System Center" menu of the drawing window; every button's click reaches
+        /// OnCommandBarButtonClick, which dispatches on its caption.
+        /// </summary>
+        private void addMenu()
+        {
+            vsoUIObject = vsoApplication.BuiltInMenus;
+            Microsoft.Office.Interop.Visio.Menu menu = vsoUIObject.MenuSets.get_ItemAtID((int)VisUIObjSets.visUIObjSetDrawing).Menus.Add();
+            menu.Caption = cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionServerData;
+            mnuConfigure = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionConfigure);
+            mnuSetFilter = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionSetFilter);
+            addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionChangeFilter);
+            mnuServerDataConnector = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionServerDataConnect);
+            mnuGenerateDiagram = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionGenerateDiagram);
+            mnuRefreshData = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionDataRefresh);
+            mnuAutoRefresh = addMenuItem(menu, "Auto Refresh");
+            mnuSettings = addMenuItem(menu, cyreVex.ServerDataAddIn.Properties.Settings.Default.MenuCaptionSettings);
+            mnuHelp = addMenuItem(menu, "Help");
+            mnuAboutAddIn = addMenuItem(menu, "About Visio Add-In for System Center");
+            vsoApplication.SetCustomMenus(vsoUIObject);
+
+            Microsoft.Office.Core.CommandBarPopup popup = (Microsoft.Office.Core.CommandBarPopup)vsoApplication.CommandBars.ActiveMenuBar.Controls[menu.Caption];
+            foreach (Office.CommandBarControl control in popup.Controls)
+            {
+                cmdBarButton = (Office.CommandBarButton)control;
+                cmdBarButton.Click += new Office._CommandBarButtonEvents_ClickEventHandler(OnCommandBarButtonClick);
+            }
+        }
+
+        private static Microsoft.Office.Interop.Visio.MenuItem addMenuItem(Microsoft.Office.Interop.Visio.Menu menu, string caption)
+        {
+            Microsoft.Office.Interop.Visio.MenuItem item = menu.MenuItems.Add();
+            item.Caption = caption;
+            return item;
         }
 
         /// <summary>
