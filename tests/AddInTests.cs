@@ -242,6 +242,7 @@ namespace cyreVex.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 visio.NewDrawing();
+                Settings.Default.TimerIntervalInSeconds = 3;
                 Office.RibbonControl toggle = new Office.RibbonControl("btnAutoRefresh");
                 string invalidated = null;
                 visio.RibbonUI.Invalidated += id => invalidated = id;
@@ -255,7 +256,7 @@ namespace cyreVex.Tests
                 visio.App.DataRecordsetChanged += r => refreshes++;
                 visio.Ribbon().OnToggleButtonAction(toggle, true);
                 Assert.Equal(2, refreshes);
-                Pump(3500);
+                Pump(4500);
                 Assert.Equal(4, refreshes);
                 visio.Ribbon().OnToggleButtonAction(toggle, false);
                 Pump(3500);

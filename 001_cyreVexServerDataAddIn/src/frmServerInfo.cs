@@ -194,11 +194,6 @@ namespace cyreVex.ServerDataAddIn
                     }
                     serverList.DocumentElement.AppendChild(typeElement);
                 }
-                string folder = Path.GetDirectoryName(ServerListFile);
-                if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
-                {
-                    Directory.CreateDirectory(folder);
-                }
                 serverList.Save(ServerListFile);
             }
             catch (vaCustomException vEx)

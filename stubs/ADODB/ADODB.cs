@@ -14,7 +14,6 @@ namespace ADODB
     public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1, adOpenDynamic = 2, adOpenStatic = 3 }
     public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3, adLockBatchOptimistic = 4 }
     public enum ObjectStateEnum { adStateClosed = 0, adStateOpen = 1 }
-    public enum StreamReadEnum { adReadAll = -1, adReadLine = -2 }
 
     [Flags]
     public enum FieldAttributeEnum
@@ -79,7 +78,6 @@ namespace ADODB
         public Recordset() { Fields = new Fields(this); }
         public Fields Fields { get; }
         public int State { get; private set; }
-        public int RecordCount => rows.Count;
         public bool EOF => pos < 0 || pos >= rows.Count;
 
         internal object[] Current()
@@ -100,7 +98,6 @@ namespace ADODB
             rows.Add(new object[Fields.Count]); pos = rows.Count - 1;
         }
 
-        public void Update(object Fields = null, object Values = null) { }
         public void Close() { State = (int)ObjectStateEnum.adStateClosed; }
 
         public void Save(object Destination, PersistFormatEnum PersistFormat = PersistFormatEnum.adPersistADTG)

@@ -70,7 +70,6 @@ namespace Microsoft.Office.Tools.Ribbon
     {
         public RibbonControlSize ControlSize { get; set; }
         public bool ShowImage { get; set; }
-        public bool ShowLabel { get; set; } = true;
         public event EventHandler<RibbonControlEventArgs> Click;
         public void PerformClick() { Click?.Invoke(this, new RibbonControlEventArgs()); }
     }

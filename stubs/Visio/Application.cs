@@ -135,7 +135,6 @@ namespace Microsoft.Office.Interop.Visio
 
         public UIObject CustomMenus => customMenus;
         public void SetCustomMenus(UIObject MenusObject) { customMenus = MenusObject; MenusObject.app = this; RebuildMenuBar(); }
-        public void ClearCustomMenus() { if (customMenus != null) customMenus.app = null; customMenus = null; RebuildMenuBar(); }
 
         internal void RebuildMenuBar()
         {

@@ -88,7 +88,6 @@ namespace Microsoft.Office.Interop.Visio
         public string Caption { get; set; } = "";
         public short State { get; set; }
         public int CmdNum { get; set; }
-        public string AddOnName { get; set; } = "";
         public void Delete() { owner.Remove(this); }
         internal MenuItemButton Button => button ?? (button = new MenuItemButton(this));
     }
