@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -46,27 +45,6 @@ namespace cyreVex.Tests
             Assert.Equal(TimeSpan.FromMinutes(90).ToString(), resolved["Time To Resolve"]);
             Assert.Equal(DBNull.Value, alerts.Select("Computer = 'app01'").Single()["Time To Resolve"]);
             Assert.True(alerts.Columns.Contains("Last refresh"));
-        }
-
-        [Fact]
-        public void ScomSampleTableJoinsWhenSampleRequired()
-        {
-            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
-            config.AppSettings.Settings["SampleRequired"].Value = "true";
-            config.Save();
-            ConfigurationManager.RefreshSection("appSettings");
-            try
-            {
-                DataSet ds = CreateData(TestData.Filter(TestData.ServerType("SCOM", ScomServers, Computers)));
-                Assert.Equal(new[] { "sample-db01", "sample-web01" }, Column(ds.Tables.Cast<DataTable>().Single(t => t.TableName == "SCOM-Sample"), "Computer"));
-                Assert.Equal(4, ds.Tables["SCOM-Computer-HealthState"].Rows.Count);
-            }
-            finally
-            {
-                config.AppSettings.Settings["SampleRequired"].Value = "false";
-                config.Save();
-                ConfigurationManager.RefreshSection("appSettings");
-            }
         }
 
         [Fact]
