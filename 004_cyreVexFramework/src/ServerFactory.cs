@@ -66,7 +66,8 @@ namespace cyreVex.Framework
                 // inner exception is rethrown as a vaCustomException with this trace.
                 if (ex.InnerException != null)
                 {
-                    vaCustomException ca = ex.InnerException as vaCustomException ?? new vaCustomException(ex.InnerException, mClassName, "CreateData");
+                    vaCustomException ca = ex.InnerException as vaCustomException;
+                    if (ca == null) throw new vaCustomException(ex.InnerException, mClassName, "CreateData");
                     ca.AddTrace(mClassName, "CreateData");
                     throw ca;
                 }
@@ -97,7 +98,8 @@ namespace cyreVex.Framework
             {
                 if (ex.InnerException != null)
                 {
-                    vaCustomException ca = ex.InnerException as vaCustomException ?? new vaCustomException(ex.InnerException, mClassName, "GetSchema");
+                    vaCustomException ca = ex.InnerException as vaCustomException;
+                    if (ca == null) throw new vaCustomException(ex.InnerException, mClassName, "GetSchema");
                     ca.AddTrace(mClassName, "GetSchema");
                     throw ca;
                 }
