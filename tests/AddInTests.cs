@@ -17,7 +17,7 @@ namespace cyreVex.Tests
     /// </summary>
     public class AddInTests
     {
-        static readonly string[] ScomTables = { "SCOM-Computer-Alert", "SCOM-Computer-HealthState" };
+        static readonly string[] ScomTables = { "SCOM-Computer-Alert", "SCOM-Computer-HealthState", "SCOM-Discovery" };
 
         /// <summary>
         /// Select Data with the SCOM type ticked (its servers, fields and attributes with it).
@@ -123,6 +123,46 @@ namespace cyreVex.Tests
         }
 
         [Fact]
+        public void SelectDataOffersTheServersThatConfigureSaved()
+        {
+            string list = VisioSession.AddInFolder + "ServerList.xml";
+            string shipped = File.ReadAllText(list);
+            try
+            {
+                using (VisioSession visio = new VisioSession())
+                {
+                    visio.NewDrawing();
+                    SelectScom(visio);
+                    using (new Dialogs(form =>
+                    {
+                        ListBox types = Dialogs.Find<ListBox>(form, "lstServerTypes");
+                        types.SelectedIndex = types.Items.Cast<object>().ToList().FindIndex(t => t.ToString().StartsWith("SCOM:"));
+                        Dialogs.Find<TextBox>(form, "txtServerNames").Text = "scom01\r\nscom02\r\nscom99";
+                        Dialogs.Click(form, "btnAdd");
+                        Dialogs.Click(form, "btnSave");
+                    }))
+                        visio.Click("btnConfigure");
+
+                    TreeView tree = null;
+                    using (new Dialogs(form => { tree = Dialogs.Find<TreeView>(form, "tvFilter"); Dialogs.Close(form); }))
+                        visio.Click("btnSelectData");
+                    TreeNode scom = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "SCOM");
+                    Assert.Contains("scom99", scom.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    Assert.False(scom.Checked);
+
+                    SelectScom(visio);
+                    using (new Dialogs(form => { tree = Dialogs.Find<TreeView>(form, "tvFilter"); Dialogs.Close(form); }))
+                        visio.Click("btnSelectData");
+                    Assert.True(tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "SCOM").Checked);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(list, shipped);
+            }
+        }
+
+        [Fact]
         public void AutoLinkAddsOneRecordsetPerTableThenRefreshesThem()
         {
             using (VisioSession visio = new VisioSession())
@@ -137,6 +177,7 @@ namespace cyreVex.Tests
                 }
                 Assert.Equal(ScomTables, visio.App.ActiveDocument.DataRecordsets.Cast<DataRecordset>().Select(r => r.Name).OrderBy(n => n));
                 Assert.Equal(new[] { "System Center", "app01.west.contoso.local", "db01.east.contoso.local", "mail01.west.contoso.local", "web01.east.contoso.local" }, Column(visio.Recordset("SCOM-Computer-HealthState"), 0).OrderBy(n => n == "System Center" ? "" : n));
+                Assert.Equal("System Center", Column(visio.Recordset("SCOM-Discovery"), 0)[0]);
                 Assert.True(visio.App.ActiveWindow.Windows.get_ItemFromID(2044).Visible);
             }
         }
@@ -255,12 +296,12 @@ namespace cyreVex.Tests
                 int refreshes = 0;
                 visio.App.DataRecordsetChanged += r => refreshes++;
                 visio.Ribbon().OnToggleButtonAction(toggle, true);
-                Assert.Equal(2, refreshes);
+                Assert.Equal(3, refreshes);
                 Pump(4500);
-                Assert.Equal(4, refreshes);
+                Assert.Equal(6, refreshes);
                 visio.Ribbon().OnToggleButtonAction(toggle, false);
                 Pump(3500);
-                Assert.Equal(4, refreshes);
+                Assert.Equal(6, refreshes);
             }
         }
 

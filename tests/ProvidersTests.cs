@@ -14,6 +14,7 @@ namespace cyreVex.Tests
     {
         const string Alert = "Alert:Computer,Alert Name,Resolution State,Maintenance Mode,Time Raised,Time To Resolve,Last refresh";
         const string Computers = "Computers:Name,Health State,In Maintenance Mode,Is Managed,Management Group,Last refresh";
+        const string DiscoveredInventory = "DiscoveredInventory:Server,State,Name,DisplayName,Last refresh";
         static readonly string[] ScomServers = { "scom01", "scom02" };
 
         static DataSet CreateData(XmlDocument filter)
@@ -29,7 +30,7 @@ namespace cyreVex.Tests
         [Fact]
         public void ScomDataHoldsEveryServersRowsOnce()
         {
-            DataSet ds = CreateData(TestData.Filter(TestData.ServerType("SCOM", ScomServers, Alert, Computers)));
+            DataSet ds = CreateData(TestData.Filter(TestData.ServerType("SCOM", ScomServers, Alert, Computers, DiscoveredInventory)));
 
             DataTable computers = ds.Tables["SCOM-Computer-HealthState"];
             Assert.Equal(new[] { "app01.west.contoso.local", "db01.east.contoso.local", "mail01.west.contoso.local", "web01.east.contoso.local" }, Column(computers, "Name"));
@@ -45,6 +46,11 @@ namespace cyreVex.Tests
             Assert.Equal(TimeSpan.FromMinutes(90).ToString(), resolved["Time To Resolve"]);
             Assert.Equal(DBNull.Value, alerts.Select("Computer = 'app01'").Single()["Time To Resolve"]);
             Assert.True(alerts.Columns.Contains("Last refresh"));
+
+            DataTable discoveries = ds.Tables["SCOM-Discovery"];
+            Assert.Equal(new[] { "MG-East", "MG-West" }, Column(discoveries, "Server"));
+            Assert.Equal(new[] { "Windows Computer Discovery", "Windows Server Discovery" }, Column(discoveries, "DisplayName"));
+            Assert.True(discoveries.Columns.Contains("Last refresh"));
         }
 
         [Fact]

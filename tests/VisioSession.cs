@@ -24,6 +24,7 @@ namespace cyreVex.Tests
         {
             cyreVexHelper.FilterXML = null;
             cyreVexHelper.WizardFilterXML = null;
+            cyreVexHelper.ServerListChanged = false;
             AddIn.Start(App);
         }
 

@@ -34,7 +34,8 @@ namespace cyreVex.ServerDataAddIn
         /// <summary>
         /// A new filter shows filterXml (the server default filter) with nothing ticked. Changing a
         /// filter shows the one saved in the document with its ticks; an attribute counts as ticked
-        /// when its field is, as in XMLHelper.GetFilterFromPersistedXML.
+        /// when its field is, as in XMLHelper.GetFilterFromPersistedXML. After Configure saved the
+        /// server list, the server default filter is shown instead, as for a new filter.
         /// </summary>
         public FilterXMLWizard(XmlDocument filterXml, cyreVexHelper helper, Vis.Application vsoApplication, bool isChangeFilter)
         {
@@ -47,7 +48,7 @@ namespace cyreVex.ServerDataAddIn
                 bool isPersisted = false;
                 if (isChangeFilter)
                 {
-                    source = helper.GetPersistedFilter();
+                    source = cyreVexHelper.ServerListChanged ? null : helper.GetPersistedFilter();
                     isPersisted = source != null;
                     if (source == null)
                     {
@@ -276,6 +277,7 @@ namespace cyreVex.ServerDataAddIn
                 cyreVexHelper.WizardFilterXML = xmlHelper.CreateXmlDocument(filterData, false);
                 cyreVexHelper.FilterXML = xmlHelper.CreateXmlDocument(filterData, true);
                 mHelper.SetDocumentXml(vsoApplication.ActiveDocument, cyreVexHelper.WizardFilterXML);
+                cyreVexHelper.ServerListChanged = false;
                 MessageBox.Show(Properties.Settings.Default.ServerFilterSet, mCaption, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                 this.DialogResult = DialogResult.OK;
                 this.Close();

@@ -285,8 +285,8 @@ namespace cyreVex.Providers
                             _dsCurrentDataset.Tables.Add(objDataTable);
                             break;
                         case "DISCOVEREDINVENTORY":
-                            // The discovery table is built but never added to the result set.
                             objDataTable = getDiscoveredInventory();
+                            _dsCurrentDataset.Tables.Add(objDataTable);
                             break;
                         default:
                             // Any field name outside these three cases aborts the whole request.
@@ -507,6 +507,7 @@ namespace cyreVex.Providers
                 objDataTable.Columns.Add("Name");
                 objDataTable.Columns.Add("Path");
                 objDataTable.Columns.Add("DisplayName");
+                objDataTable.Columns.Add("Last refresh");
                  foreach (PartialMonitoringObject objmonitoringobject in _monitoringobject)
                  {
                      ReadOnlyCollection<MonitoringDiscovery> DiscoverylistObj;
