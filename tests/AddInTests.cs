@@ -67,7 +67,6 @@ namespace cyreVex.Tests
         {
             string list = VisioSession.AddInFolder + "ServerList.xml";
             string shipped = File.ReadAllText(list);
-            cyreVexHelper.ServerListChanged = false;
             try
             {
                 using (VisioSession visio = new VisioSession())
