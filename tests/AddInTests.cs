@@ -301,6 +301,23 @@ namespace cyreVex.Tests
                 visio.Ribbon().OnToggleButtonAction(toggle, false);
                 Pump(3500);
                 Assert.Equal(6, refreshes);
+
+                // The first refresh fails: the error is shown, the button released, no timer runs.
+                string scom = Environment.GetEnvironmentVariable("SCOM_DATA_DIR");
+                Environment.SetEnvironmentVariable("SCOM_DATA_DIR", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+                try
+                {
+                    invalidated = null;
+                    visio.Ribbon().OnToggleButtonAction(toggle, true);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SCOM_DATA_DIR", scom);
+                }
+                Assert.Contains("Connection cannot be established with SCOM Server.", dialogs.Messages.Last());
+                Assert.Equal("btnAutoRefresh", invalidated);
+                Pump(3500);
+                Assert.Equal(6, refreshes);
             }
         }
 

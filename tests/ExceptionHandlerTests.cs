@@ -49,8 +49,9 @@ namespace cyreVex.Tests
             Assert.Equal("Server name is required.", soap.CustomMessage);
             Assert.True(soap.BusinessValidation);
 
+            // A service's own namespace, here the web service default with its trailing slash.
             vaCustomException system = Raised();
-            soap.HandleSoapException(soap.RaiseException("http://tempuri.org", system));
+            soap.HandleSoapException(soap.RaiseException("http://tempuri.org/", system));
             Assert.Equal(system.CustomMessage, soap.CustomMessage);
             Assert.Contains("Svc -> Save", soap.CustomErrorDetails);
             Assert.False(soap.BusinessValidation);

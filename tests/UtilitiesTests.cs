@@ -4,9 +4,11 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using cyreVex.ExceptionHandler;
 using cyreVex.ServerDataAddIn;
 using cyrevex_Framework;
+using Microsoft.Win32;
 using Xunit;
 using Visio = Microsoft.Office.Interop.Visio;
 
@@ -78,17 +80,48 @@ namespace cyreVex.Tests
         [Fact]
         public void ServerListIsValidatedAgainstItsSchema()
         {
-            string list = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "cyreVex.Framework", "ServerList.xml");
-            string shipped = File.ReadAllText(list);
-            Assert.True(new XMLHelper().ValidateXml(null));
+            string shipped = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerList.xml"));
+            Assert.True(new XMLHelper().ValidateXml(shipped));
+            Assert.False(new XMLHelper().ValidateXml("<cyreVex><va-servertype type='SCOM'><va-servers name='scom01'/></va-servertype></cyreVex>"));
+        }
+
+        [Fact]
+        public void SavedFilterWithATypeWithoutServersAndAFieldWithoutAttributesGivesTheTickedEntries()
+        {
+            XmlDocument saved = new XmlDocument();
+            saved.LoadXml("<cyreVex><va-servertype type='SCCM' IsSelected='True'><va-filter>" +
+                "<va-field fieldname='PatchInfo' IsSelected='True' ServerType='SCCM' /></va-filter></va-servertype>" +
+                "<va-servertype type='SCOM' IsSelected='True'><va-servers id='scom01' IsSelected='True' ServerType='SCOM' />" +
+                "<va-servers id='scom02' IsSelected='False' ServerType='SCOM' /><va-filter>" +
+                "<va-field fieldname='Alert' IsSelected='True' ServerType='SCOM'><va-filterattribute filtername='Computer' /></va-field>" +
+                "</va-filter></va-servertype></cyreVex>");
+
+            XmlDocument filter = new XMLHelper().GetFilterFromPersistedXML(saved);
+
+            Assert.Empty(filter.SelectNodes("/cyreVex/va-servertype[@type='SCCM']/va-servers"));
+            Assert.NotNull(filter.SelectSingleNode("/cyreVex/va-servertype[@type='SCCM']/va-filter/va-field[@fieldname='PatchInfo']"));
+            Assert.Equal(new[] { "scom01" }, filter.SelectNodes("/cyreVex/va-servertype[@type='SCOM']/va-servers/@id").Cast<XmlNode>().Select(n => n.Value));
+            Assert.Equal(new[] { "Computer" }, filter.SelectNodes("//va-field[@fieldname='Alert']/va-filterattribute/@filtername").Cast<XmlNode>().Select(n => n.Value));
+        }
+
+        [Fact]
+        public void AddInFolderComesFromTheManifestWithOrWithoutItsSuffixOrElseFromTheBase()
+        {
+            const string key = "Software\\Microsoft\\Visio\\Addins\\cyreVex.ServerDataAddIn";
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string other = Path.Combine(Path.GetTempPath(), "addin") + Path.DirectorySeparatorChar;
             try
             {
-                File.WriteAllText(list, "<cyreVex><va-servertype type='SCOM'><va-servers name='scom01'/></va-servertype></cyreVex>");
-                Assert.False(new XMLHelper().ValidateXml(null));
+                using (RegistryKey addIn = Registry.CurrentUser.CreateSubKey(key))
+                    addIn.SetValue("Manifest", other + "cyreVex.ServerDataAddIn.vsto");
+                Assert.Equal(other, Utilities.AppPath());
+                Registry.CurrentUser.DeleteSubKeyTree(key);
+                Assert.Equal(folder, Utilities.AppPath());
             }
             finally
             {
-                File.WriteAllText(list, shipped);
+                using (RegistryKey addIn = Registry.CurrentUser.CreateSubKey(key))
+                    addIn.SetValue("Manifest", folder + "cyreVex.ServerDataAddIn.vsto|vstolocal");
             }
         }
 
@@ -112,6 +145,28 @@ namespace cyreVex.Tests
             Assert.Contains("critical " + marker, events);
             Assert.Contains(events, e => e.Contains("both " + marker));
             Assert.DoesNotContain(events, e => e.Contains("file " + marker));
+        }
+
+        [Fact]
+        public void ErrorLogPassesOverALockedFileQuietlyAndWritesOnceItIsFree()
+        {
+            string log = Path.Combine(SettingsFolder, "ErrorLog", DateTime.Now.ToString("ddMMMyyyy") + "-CyreVexException.log");
+            string marker = Guid.NewGuid().ToString("N");
+            ErrorLog.AddLogEntry(new InvalidOperationException("before " + marker), vaLogLocationEnum.File, true);
+
+            using (Dialogs dialogs = new Dialogs())
+            {
+                using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    ErrorLog.AddLogEntry(new InvalidOperationException("locked " + marker), vaLogLocationEnum.File, true);
+                    ErrorLog.AddLogEntry(new vaCustomException("locked " + marker), vaLogLocationEnum.File, true);
+                }
+                Assert.Empty(dialogs.Messages);
+            }
+            ErrorLog.AddLogEntry(new InvalidOperationException("after " + marker), vaLogLocationEnum.File, true);
+            string text = File.ReadAllText(log);
+            Assert.DoesNotContain("locked " + marker, text);
+            Assert.Contains("after " + marker, text);
         }
     }
 }

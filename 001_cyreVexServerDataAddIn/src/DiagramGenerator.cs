@@ -117,6 +117,7 @@ namespace cyreVex.ServerDataAddIn
 
         public void CreateDiagram(Object serversList, string dataXML, string dataName)
         {
+            int undoScope = 0;
             try
             {
                 Microsoft.Office.Interop.Visio.DataRecordset dsweb;
@@ -130,7 +131,7 @@ namespace cyreVex.ServerDataAddIn
                 maxShapesPerPage = maximumCount;
                 dsweb = vsoDoc.DataRecordsets.AddFromXML(dataXML, 0, dataName);
 
-                int undoScope = VisioApp.BeginUndoScope("Server Diagram");
+                undoScope = VisioApp.BeginUndoScope("Server Diagram");
 
                 Microsoft.Office.Interop.Visio.Document vsoDocument;
                 vsoDocument = VisioApp.ActiveDocument;
@@ -234,8 +235,9 @@ namespace cyreVex.ServerDataAddIn
                 // The label is dropped after the final height is set, because it is placed
                 // relative to the page top.
                 DropPageLabel(displayFields, vsoSystemCenterLabel, vsoPage);
-                // The undo scope is closed only on success. Any exception skips this call.
+                // The undo scope is committed on success; on an exception, finally cancels it.
                 VisioApp.EndUndoScope(undoScope, true);
+                undoScope = 0;
             }
             catch (ThreadAbortException ex)
             {
@@ -249,6 +251,11 @@ namespace cyreVex.ServerDataAddIn
             catch (Exception exin)
             {
                 throw new vaCustomException(exin, mClassName, "CreateDiagram");
+            }
+            finally
+            {
+                if (undoScope != 0)
+                    VisioApp.EndUndoScope(undoScope, false);
             }
         }
 

@@ -30,7 +30,7 @@ namespace cyreVex.ServerDataAddIn
             string strPath = string.Empty;
             string fileDateFormat = "ddMMMyyyy";
             // Any failure while building the path or creating the folder or file returns an empty
-            // string. AddLogEntry then skips every option, including the event-log-only option 3.
+            // string. AddLogEntry then skips the file options; the event-log-only option 3 still runs.
             try
                 {
                 tmpLoc = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -95,9 +95,14 @@ namespace cyreVex.ServerDataAddIn
             finally
                 {
                 // Flush and Close run in finally so the file handle is released even when building
-                // the entry fails.
-                sWriter.Flush();
-                sWriter.Close();
+                // the entry fails. A writer that could not be opened is null, so there is nothing
+                // to release; the closed writer is dropped so the next call does not flush it.
+                if (sWriter != null)
+                    {
+                    sWriter.Flush();
+                    sWriter.Close();
+                    sWriter = null;
+                    }
                 }
             }
 
@@ -139,8 +144,12 @@ namespace cyreVex.ServerDataAddIn
                 }
             finally
                 {
-                sWriter.Flush();
-                sWriter.Close();
+                if (sWriter != null)
+                    {
+                    sWriter.Flush();
+                    sWriter.Close();
+                    sWriter = null;
+                    }
                 }
             }
 
@@ -156,10 +165,10 @@ namespace cyreVex.ServerDataAddIn
             mStrLogPath = getLogFilePath(app);
             try
                 {
-                if (mStrLogPath != string.Empty)
+                if (mStrLogPath != string.Empty || logOption == 3)
                     {
                     // This creates the file again if it was removed after getLogFilePath returned.
-                    if (!File.Exists(mStrLogPath)) createLogFile(mStrLogPath);
+                    if (mStrLogPath != string.Empty && !File.Exists(mStrLogPath)) createLogFile(mStrLogPath);
                     // logOption 1 writes to the file only. Option 2 writes to the file and the
                     // event log. Option 3 writes to the event log only. Any other value writes
                     // nothing, though the day's file has already been created.
@@ -207,9 +216,9 @@ namespace cyreVex.ServerDataAddIn
             mStrLogPath = getLogFilePath(app);
             try
                 {
-                if (mStrLogPath != string.Empty)
+                if (mStrLogPath != string.Empty || logOption == 3)
                     {
-                    if (!File.Exists(mStrLogPath)) createLogFile(mStrLogPath);
+                    if (mStrLogPath != string.Empty && !File.Exists(mStrLogPath)) createLogFile(mStrLogPath);
                     switch (logOption)
                         {
                         case 1:

@@ -216,9 +216,10 @@ namespace cyreVex.ServerDataAddIn
                         applicationObject_DocumentCreatedOpened(vsoApplication.ActiveDocument);
                     }
                 }
-                // A new timer is created on every marker event, not only on "Addin Start". Auto
-                // refresh and settings depend on this field being set.
-                timer = new DataRefreshTimer(vsoApplication);
+                // The timer is created on the first marker event and kept, so a running auto
+                // refresh stays reachable. Auto refresh and settings depend on this field being set.
+                if (timer == null)
+                    timer = new DataRefreshTimer(vsoApplication);
             }
             catch (Exception ex)
             {
@@ -613,8 +614,10 @@ namespace cyreVex.ServerDataAddIn
                 if (vsoApplication.Documents.Count == 0)
                     vsoApplication.Documents.Add("");
 
-                frmServerInfo frmserverInfo = new frmServerInfo(vsoApplication.ActiveDocument);
-                frmserverInfo.ShowDialog();
+                using (frmServerInfo frmserverInfo = new frmServerInfo(vsoApplication.ActiveDocument))
+                {
+                    frmserverInfo.ShowDialog();
+                }
             }
             catch (vaCustomException customErr)
             {
@@ -720,8 +723,10 @@ namespace cyreVex.ServerDataAddIn
                         {
                             // After server entry, the set-filter handler runs with the same
                             // arguments.
-                            frmServerInfo frmserverInfo = new frmServerInfo();
-                            frmserverInfo.ShowDialog();
+                            using (frmServerInfo frmserverInfo = new frmServerInfo())
+                            {
+                                frmserverInfo.ShowDialog();
+                            }
 
                             // Open Filter
                             this.mnuSetFilter_Click(Ctrl, ref CancelDefault);
@@ -815,8 +820,10 @@ namespace cyreVex.ServerDataAddIn
         /// </summary> 
         protected void mnuSettings_Click(Office.CommandBarButton Ctrl, ref bool CancelDefault)
         {
-            AddInSettings fmrAddInSettings = new AddInSettings();
-            fmrAddInSettings.ShowDialog();
+            using (AddInSettings fmrAddInSettings = new AddInSettings())
+            {
+                fmrAddInSettings.ShowDialog();
+            }
             // The timer exists only after a marker event. When it does, the new interval from
             // settings is applied to it at once.
             if (timer != null)

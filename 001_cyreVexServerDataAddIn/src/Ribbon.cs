@@ -82,16 +82,26 @@ namespace cyreVex.ServerDataAddIn
                 case "btnAutoRefresh":
                     {
                         // On press, one refresh runs right away and the timer starts only after
-                        // it. If that refresh throws, StartTimer is never reached and the timer
-                        // stays stopped.
+                        // it. If that refresh throws, StartTimer is never reached: the error is
+                        // logged and shown, and the button is shown released again.
                         if (IsPressed)
                         {
                             if (IsvalidFilterAvailable())
                             {
-								ConnectToServerData(true);
-                                // The setting is in seconds and defaults to 3.
-                                timer.SetInterval = Properties.Settings.Default.TimerIntervalInSeconds;
-                                timer.StartTimer();
+                                try
+                                {
+                                    ConnectToServerData(true);
+                                    // The setting is in seconds and defaults to 3.
+                                    timer.SetInterval = Properties.Settings.Default.TimerIntervalInSeconds;
+                                    timer.StartTimer();
+                                }
+                                catch (vaCustomException VAEx)
+                                {
+                                    VAEx.AddTrace(mClassName, "OnToggleButtonAction");
+                                    ErrorLog.AddLogEntry(VAEx, 3, true);
+                                    MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
+                                    ribbon.InvalidateControl("btnAutoRefresh");
+                                }
                             }
                             else
                             {
@@ -295,8 +305,10 @@ namespace cyreVex.ServerDataAddIn
                 {
                     vsoApplication.Documents.Add("");
                 }
-                frmServerInfo frm = new frmServerInfo(vsoApplication.ActiveDocument);
-                frm.ShowDialog();                
+                using (frmServerInfo frm = new frmServerInfo(vsoApplication.ActiveDocument))
+                {
+                    frm.ShowDialog();
+                }
 
             }
             catch (vaCustomException VAEx)
@@ -409,8 +421,10 @@ namespace cyreVex.ServerDataAddIn
                         {
                             // The No path opens the configuration form and then goes straight into
                             // filter selection.
-                            frmServerInfo frm = new frmServerInfo();
-                            frm.ShowDialog();
+                            using (frmServerInfo frm = new frmServerInfo())
+                            {
+                                frm.ShowDialog();
+                            }
                             mnuSetFilter_Click();
                         }                        
                     }
@@ -484,8 +498,10 @@ namespace cyreVex.ServerDataAddIn
         /// </summary>
         protected void mnuSettings_Click()
         {
-            AddInSettings form = new AddInSettings();
-            form.ShowDialog();
+            using (AddInSettings form = new AddInSettings())
+            {
+                form.ShowDialog();
+            }
             if (timer != null)
                 timer.SetInterval = Properties.Settings.Default.TimerIntervalInSeconds;
         }

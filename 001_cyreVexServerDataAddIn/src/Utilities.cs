@@ -19,8 +19,7 @@ namespace cyreVex.ServerDataAddIn
     {
         private static ResourceManager resourceMgr = new ResourceManager("cyreVex.ServerDataAddIn.Properties.Resources", Assembly.GetExecutingAssembly());
         /// <summary>
-        /// Set when Utilities is first used, so a failure inside AppPath surfaces as a
-        /// TypeInitializationException on any first access to this class.
+        /// Set when Utilities is first used, from the add-in's folder that AppPath finds.
         /// </summary>
         public static string AddinHelpFile = AppPath() + "HelpFile\\Visio Add-In for System Center-User Guide.pdf";
         private const string mClassName = "Utilities";
@@ -29,14 +28,17 @@ namespace cyreVex.ServerDataAddIn
         internal static string AppPath()
         {
             Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Visio\\Addins\\cyreVex.ServerDataAddIn");
-            string appPath = string.Empty;
+            // Without the add-in's key, the add-in's own folder (the AppDomain's base) is used.
+            string appPath = AppDomain.CurrentDomain.BaseDirectory;
             if (regKey != null)
             {
                 appPath = regKey.GetValue("Manifest").ToString();
+                regKey.Close();
             }
-            // The Manifest value is expected to hold the add-in path followed by '|'; only the
-            // text before the first '|' is used, and its directory becomes the result.
-            appPath = System.IO.Path.GetDirectoryName(appPath.Remove(appPath.IndexOf('|')));
+            // The Manifest value holds the add-in path, usually followed by '|'; only the text
+            // before the first '|' is used, and its directory becomes the result.
+            int separator = appPath.IndexOf('|');
+            appPath = System.IO.Path.GetDirectoryName(separator < 0 ? appPath : appPath.Remove(separator));
             if (!appPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
                 appPath = appPath + System.IO.Path.DirectorySeparatorChar;
@@ -246,6 +248,8 @@ namespace cyreVex.ServerDataAddIn
                 // read back as text.
                 rd.Save(sta, ADODB.PersistFormatEnum.adPersistXML);
                 resultString = sta.ReadText(sta.Size);
+                sta.Close();
+                rd.Close();
             }
             catch (Exception ex)
             {

@@ -99,6 +99,10 @@ namespace cyreVex.ServerDataAddIn
             TableName = dtData.TableName;
             DataTable newdt;
 
+            // A table that no saved entry filled has no columns, so no type has rows in it.
+            if (!dtData.Columns.Contains("ServerType"))
+                return new DataTable(TableName);
+
             DataTable orgdt = dtData.Copy();
 
             DataRow[] dr;
@@ -229,30 +233,31 @@ namespace cyreVex.ServerDataAddIn
         private DataTable GetDataTable(XmlNodeList nodelist, DataTable dtData, bool isAddNewColumn)
         {
             // Columns come from the attributes of the first node only, so every later node must
-            // carry a subset of them or the row assignment throws. Returns null for a null or
-            // empty list, or when the first node has no attributes; callers store that result in
-            // place of their table.
+            // carry a subset of them or the row assignment throws. A null or empty list, or a
+            // first node without attributes, leaves the table as it is, since callers store the
+            // result in place of their table. Columns are added when asked or while the table has
+            // none yet, as when the lists before this one were empty.
             try
             {
                 XmlNode ndList = null;
                 if (nodelist == null)
-                    return null;
+                    return dtData;
                 else
                 {
                     ndList = nodelist.Item(0);
                     if (ndList == null)
-                        return null;
+                        return dtData;
                     else
                     {
                         //Checking whether there exists any attributes for the nodes present within the XmlNodeList
                         XmlAttributeCollection attrList = ndList.Attributes;
                         if (attrList == null)
-                            return null;
+                            return dtData;
                         else if (attrList.Count == 0)
-                            return null;
+                            return dtData;
                         else
                         {
-                            if (isAddNewColumn)
+                            if (isAddNewColumn || !dtData.Columns.Contains("ServerType"))
                             {
                                 //Adding the attributes present in the node as columns in the datatable
                                 foreach (XmlAttribute xatr in attrList)
@@ -323,23 +328,23 @@ namespace cyreVex.ServerDataAddIn
             {
                 XmlNode ndList = null;
                 if (nodelist == null)
-                    return null;
+                    return dtData;
                 else
                 {
                     ndList = nodelist.Item(0);
                     if (ndList == null)
-                        return null;
+                        return dtData;
                     else
                     {
                         //Checking whether there exists any attributes for the nodes present within the XmlNodeList
                         XmlAttributeCollection attrList = ndList.Attributes;
                         if (attrList == null)
-                            return null;
+                            return dtData;
                         else if (attrList.Count == 0)
-                            return null;
+                            return dtData;
                         else
                         {
-                            if (isAddNewColumn)
+                            if (isAddNewColumn || !dtData.Columns.Contains("ServerType"))
                             {
                                 //Adding the attributes present in the node as columns in the datatable
                                 foreach (XmlAttribute xatr in attrList)
@@ -394,12 +399,13 @@ namespace cyreVex.ServerDataAddIn
         /// </summary>
         private DataTable UpdateFieldAttributes(DataTable dtFieldAttributes, string fieldName, string serverType, bool IsAddColumn)
         {
-            // "Field" is added only on the first call, and later calls rely on it. A DBNull Field
+            // "Field" is added on the first call, or on the first call after field lists that had no
+            // attributes, and later calls rely on it. A DBNull Field
             // reads as empty through ToString, so rows added since the last call get fieldName
             // while earlier rows keep theirs. Every row is marked selected on each call.
             try
             {
-                if (IsAddColumn)
+                if (IsAddColumn || !dtFieldAttributes.Columns.Contains("Field"))
                     dtFieldAttributes.Columns.Add("Field", System.Type.GetType("System.String"));
                 //Iterate each of the rows present in the datatable created for the Attributes
                 for (int iter = 0; iter < dtFieldAttributes.Rows.Count; iter++)
@@ -655,18 +661,16 @@ namespace cyreVex.ServerDataAddIn
 
         /// <summary>
         /// The result is kept in an instance field, so one instance must not validate on two
-        /// threads at once. The document and schema are read from fixed paths three folders above
-        /// the application base directory.
+        /// threads at once. The given xml text is checked against the schema, which is read from a
+        /// fixed path three folders above the application base directory.
         /// </summary>
         public bool ValidateXml(string xml)
         {
             // Reset so an earlier failure does not carry over.
             IsValidFilterXML = true;
 
-            String XmlPath = AppDomain.CurrentDomain.BaseDirectory + "..\\..\\..\\cyreVex.Framework\\ServerList.xml";
-
             //Creting a reader for the Filter XML document
-            XmlReader FilterXmlDocument = XmlReader.Create(XmlPath);
+            XmlReader FilterXmlDocument = XmlReader.Create(new System.IO.StringReader(xml));
             XmlValidatingReader valReader = new XmlValidatingReader(FilterXmlDocument);
             string filterSchema;
 

@@ -193,11 +193,13 @@ namespace cyreVex.ServerDataAddIn
                         return;
                     }
                 }
-                FilterXMLWizard wizardDiag = new FilterXMLWizard(mFilterXml, this, vsoApplication, IsChangeFilter);
-                wizardDiag.SuspendLayout();
-                // Show the dialog.
-                wizardDiag.ShowDialog();
-                wizardDiag.ResumeLayout();
+                using (FilterXMLWizard wizardDiag = new FilterXMLWizard(mFilterXml, this, vsoApplication, IsChangeFilter))
+                {
+                    wizardDiag.SuspendLayout();
+                    // Show the dialog.
+                    wizardDiag.ShowDialog();
+                    wizardDiag.ResumeLayout();
+                }
             }
             catch (vaCustomException vEx)
             {
@@ -232,7 +234,8 @@ namespace cyreVex.ServerDataAddIn
                 Microsoft.Office.Core.CommandBars cmdBars = vsoApplication.CommandBars;
                 Microsoft.Office.Core.CommandBar cmdBar = cmdBars[Properties.Settings.Default.MenuCaptionView];
                 VisUICmdEnum enumCmd = VisUICmdEnum.visCmdWindowLinkedData;
-                Microsoft.Office.Core.CommandBarButton cmdBtn = (Microsoft.Office.Core.CommandBarButton)cmdBar.Controls[(int)enumCmd];
+                // The button is found by its command ID; Controls takes a position or a caption.
+                Microsoft.Office.Core.CommandBarButton cmdBtn = (Microsoft.Office.Core.CommandBarButton)cmdBar.FindControl(Type.Missing, (int)enumCmd, Type.Missing, Type.Missing, Type.Missing);
                 // The command runs only when the pane is hidden, so an open pane is left as it is.
                 if (!vsoApplication.ActiveWindow.Windows.get_ItemFromID(externalDataPaneID).Visible)
                 {

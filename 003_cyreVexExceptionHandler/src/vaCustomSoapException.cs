@@ -111,9 +111,9 @@ namespace cyreVex.ExceptionHandler
 
             // Create an XMLNamespaceManager to resolve the namespace.
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
-            // The namespace must match the webServiceURI passed to RaiseException on the service
-            // side, or every SelectSingleNode below returns null and reading InnerText throws.
-            nsmgr.AddNamespace("excepNS", "http://tempuri.org");
+            // The namespace is the webServiceURI passed to RaiseException on the service side,
+            // which the ExceptionMessage element under the detail carries.
+            nsmgr.AddNamespace("excepNS", doc.DocumentElement.FirstChild.NamespaceURI);
 
             // Get the root element (the one we set with our custom namespace)
             XmlNode rootNode = doc.DocumentElement.SelectSingleNode("excepNS:ExceptionMessage", nsmgr);

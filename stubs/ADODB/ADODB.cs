@@ -198,6 +198,7 @@ namespace ADODB
         public int Size => text.Length;
         public void Open(object Source = null, int Mode = 0, int Options = -1, string UserName = "", string Password = "") { }
         internal void SetText(string s) { text = s; Position = 0; }
+        public void Close() { SetText(""); }
 
         public string ReadText(int NumChars = -1)
         {

@@ -79,6 +79,14 @@ namespace Microsoft.Office.Core
         public string Name { get; set; }
         public bool Visible { get; set; } = true;
         public CommandBarControls Controls { get; }
+
+        // The first control on the bar with the given command id (Type, Tag, Visible and
+        // Recursive are not looked at); null when there is none.
+        public CommandBarControl FindControl(object Type = null, object Id = null, object Tag = null, object Visible = null, object Recursive = null)
+        {
+            foreach (CommandBarControl c in Controls) if (Id is int id && c.Id == id) return c;
+            return null;
+        }
     }
 
     public class CommandBarControls : IEnumerable
@@ -86,15 +94,14 @@ namespace Microsoft.Office.Core
         readonly List<CommandBarControl> items = new List<CommandBarControl>();
         public int Count => items.Count;
 
-        // An int is first matched against control ids (command numbers), then taken as a
-        // 1-based position; a string is matched against captions, ignoring '&' accelerators.
+        // An int is a 1-based position; a string is matched against captions, ignoring '&'
+        // accelerators.
         public CommandBarControl this[object Index]
         {
             get
             {
                 if (Index is int n)
                 {
-                    foreach (var c in items) if (c.Id == n) return c;
                     if (n >= 1 && n <= items.Count) return items[n - 1];
                     throw new ArgumentException("No control " + n);
                 }
