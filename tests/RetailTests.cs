@@ -104,6 +104,18 @@ namespace cyreVex.Tests
             schema.LoadXml(new ServerFactory().GetFieldsData("RETAIL"));
             Assert.Equal(new[] { "Sales", "Inventory" }, schema.SelectNodes("/configuration/va-servertype[@type='RETAIL']/va-field/@fieldname").Cast<XmlNode>().Select(n => n.Value));
             Assert.Equal(4, schema.SelectNodes("//va-field[@fieldname='Sales']/va-filterattribute").Count);
+
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RetailConfig.xml");
+            File.Move(config, config + ".away");
+            try
+            {
+                vaCustomException ex = Assert.Throws<vaCustomException>(() => new ServerFactory().GetFieldsData("RETAIL"));
+                Assert.Contains("RetailConfig.xml", ex.CustomMessage);
+            }
+            finally
+            {
+                File.Move(config + ".away", config);
+            }
         }
 
         [Theory]
