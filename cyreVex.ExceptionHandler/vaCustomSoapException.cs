@@ -123,7 +123,7 @@ namespace cyreVex.ExceptionHandler
             ExcepSource = rootNode.SelectSingleNode("excepNS:ExceptionSource", nsmgr).InnerText;
             // RaiseException maps business validation to ClientFaultCode, whose local name is
             // "Client"; any other fault code reads back as a system error.
-            IsBusinessValidation = vaSoapException.Code.Name == "Client" ? true : false;
+            IsBusinessValidation = vaSoapException.Code.Name == "Client";
 
         }
 

@@ -22,8 +22,7 @@ namespace cyreVex.Framework
                 string path = AppDomain.CurrentDomain.BaseDirectory + ConfigurationManager.AppSettings["ServerListPath"];
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.Load(path);
-                String xmlStr = xDoc.OuterXml;
-                return xmlStr;
+                return xDoc.OuterXml;
             }
             catch (vaCustomException ex)
             {
@@ -48,14 +47,14 @@ namespace cyreVex.Framework
                 // An absolute path, so the root element must be cyreVex; any other root yields an
                 // empty list.
                 XmlNodeList servers = ServerList.SelectNodes("/cyreVex/va-servertype/va-servers");
-                ArrayList servername = new ArrayList();
+                ArrayList serverTypes = new ArrayList();
                 foreach (XmlNode node in servers)
                 {
                     // A parent without a type attribute makes GetNamedItem return null, and the
                     // resulting error is wrapped below.
-                    servername.Add(node.ParentNode.Attributes.GetNamedItem("type").Value);
+                    serverTypes.Add(node.ParentNode.Attributes.GetNamedItem("type").Value);
                 }
-                return servername;
+                return serverTypes;
             
             }
             catch (vaCustomException ex)

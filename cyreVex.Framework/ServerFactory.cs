@@ -31,10 +31,10 @@ namespace cyreVex.Framework
         {
             DataSet ds = new DataSet();
             ConfigReader cr = new ConfigReader();
-            ArrayList a_servers;
+            ArrayList serverTypes;
             try
             {
-                a_servers = cr.GetServerInfo(mServerList);
+                serverTypes = cr.GetServerInfo(mServerList);
                 // The whole server list is passed as the single argument to each provider's
                 // GetData, so every provider receives the same filter document.
                 XmlDocument[] xDoc = {mServerList};
@@ -43,16 +43,16 @@ namespace cyreVex.Framework
                 // GetServerInfo gives a type once per listed server; each type is queried once,
                 // since its provider reads all of its servers from the filter.
                 ArrayList queried = new ArrayList();
-                foreach (String server in a_servers)
+                foreach (String serverType in serverTypes)
                 {
-                    if (queried.Contains(server)) continue;
-                    queried.Add(server);
-                    Type mType = ProviderManager.Providers[server].GetType();
+                    if (queried.Contains(serverType)) continue;
+                    queried.Add(serverType);
+                    Type mType = ProviderManager.Providers[serverType].GetType();
                     MethodInfo mInfo = mType.GetMethod("GetData");
                     // A listed type with no configured provider makes the indexer return null, so
                     // GetType throws and is wrapped below.
-                    ds.Merge((DataSet)(mInfo.Invoke(ProviderManager.Providers[server], xDoc)));
-                };
+                    ds.Merge((DataSet)mInfo.Invoke(ProviderManager.Providers[serverType], xDoc));
+                }
                 return ds;
             }
             catch (vaCustomException ex)
@@ -80,14 +80,11 @@ namespace cyreVex.Framework
         /// </summary>
         public string GetFieldsData(string serverType)
         {
-            string fieldsDoc = string.Empty;
-            ConfigReader cr = new ConfigReader();
             try
             {
                 Type mType = ProviderManager.Providers[serverType].GetType();
                 MethodInfo mInfo = mType.GetMethod("GetSchema");
-                fieldsDoc = (string)mInfo.Invoke(ProviderManager.Providers[serverType],null);
-                return fieldsDoc;
+                return (string)mInfo.Invoke(ProviderManager.Providers[serverType],null);
             }
             catch (vaCustomException ex)
             {

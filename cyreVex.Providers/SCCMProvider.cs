@@ -21,23 +21,19 @@ namespace cyreVex.Providers
         public override System.Data.DataSet GetData(System.Xml.XmlDocument FilterXML)
         {
 
-            DataSet cds = new DataSet();
-            ArrayList vaSupp = new ArrayList();
             // The returned server list is not used; the call only walks the request.
             getServerInfo(FilterXML);
-            global::cyreVex.Providers.cyreVex.Providers.vaSCCMProvider vasop1 = new global::cyreVex.Providers.cyreVex.Providers.vaSCCMProvider();
+            vaSCCMProvider sccmService = new vaSCCMProvider();
 
             // The request is passed on as serialized XML text to the component that does the work.
-            cds=vasop1.getData(FilterXML.OuterXml); 
-
-            return cds;
+            return sccmService.getData(FilterXML.OuterXml);
 
         }
 
         public override string GetSchema()
         {
-            global::cyreVex.Providers.cyreVex.Providers.vaSCCMProvider vasop1 = new global::cyreVex.Providers.cyreVex.Providers.vaSCCMProvider();
-            return vasop1.GetSchema();
+            vaSCCMProvider sccmService = new vaSCCMProvider();
+            return sccmService.GetSchema();
         }
 
 

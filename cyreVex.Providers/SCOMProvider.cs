@@ -130,13 +130,10 @@ namespace cyreVex.Providers
         {
 
             string vaFilePath = AppDomain.CurrentDomain.BaseDirectory + ConfigurationManager.AppSettings["SampleFilePath"];
-            DataTable sampleData = new DataTable();
 
             DataSet objDs = new DataSet();
             objDs.ReadXml(vaFilePath);
-            sampleData = objDs.Tables[0];
-
-            return sampleData;
+            return objDs.Tables[0];
 
         }
 
@@ -263,7 +260,6 @@ namespace cyreVex.Providers
         {
             try
             {
-                XmlNodeList vaConfigFields;
                 XmlNodeList FilterXML_Fields = FilterXML.SelectNodes("/cyreVex/va-servertype[@type='SCOM']/va-filter/va-field");
                 DataTable objDataTable = new DataTable();
                 // A new result set per server; GetData merges them.
@@ -323,12 +319,10 @@ namespace cyreVex.Providers
             {
                 ManagementGroupConnectionSettings ManagementGroupConnectionSetting = new ManagementGroupConnectionSettings(connectionString);
                 string vaConnectionString = ConfigurationManager.ConnectionStrings["SCOM"].ConnectionString;
-                string[] vaConnectionArrays = new string[3];
-
                 // Expects exactly "Domain=...;UserName=...;password=..." in that order; the
                 // prefixes are matched case-sensitively, and fewer than three parts throws an
                 // index error.
-                vaConnectionArrays = vaConnectionString.Split(";".ToCharArray());
+                string[] vaConnectionArrays = vaConnectionString.Split(";".ToCharArray());
                 ManagementGroupConnectionSetting.Domain = vaConnectionArrays[0].Replace("Domain=", "");
                 ManagementGroupConnectionSetting.UserName = vaConnectionArrays[1].Replace("UserName=", "");
 
@@ -341,7 +335,7 @@ namespace cyreVex.Providers
                 {
                     pwd.AppendChar(vaPassword[i]);
                 }
-                ManagementGroupConnectionSetting.Password = (pwd);
+                ManagementGroupConnectionSetting.Password = pwd;
                 // The connection is stored in a field and is used by the get methods that follow,
                 // so this must run first.
                 mg = new ManagementGroup(ManagementGroupConnectionSetting);

@@ -50,7 +50,7 @@ namespace cyreVex.Retail
         /// <summary>
         /// Represents the path of the config file that contains the supported fields and their attributes.
         /// </summary>
-        string configfilepath = AppDomain.CurrentDomain.BaseDirectory + System.Configuration.ConfigurationManager.AppSettings["RetailConfig"];
+        string configfilepath = AppDomain.CurrentDomain.BaseDirectory + ConfigurationManager.AppSettings["RetailConfig"];
 
         /// <summary>
         /// Overrides the Initialize(string name, NameValueCollection config).
@@ -78,7 +78,7 @@ namespace cyreVex.Retail
             {
                 ArrayList _aryFieldNames = new ArrayList();
 
-                XmlNodeList nodeList = default(XmlNodeList);
+                XmlNodeList nodeList;
                 XmlNodeList fieldNodes = FilterXML.SelectNodes("/cyreVex/va-servertype[@type = 'RETAIL']/va-filter/va-field");
                 if (fieldNodes.Count == 0)
                 {
@@ -88,10 +88,10 @@ namespace cyreVex.Retail
                 {
                     foreach (XmlNode node in fieldNodes)
                     {
-                        XmlDocument XMLfilter = new XmlDocument();
-                        XMLfilter.Load(configfilepath);
+                        XmlDocument configFile = new XmlDocument();
+                        configFile.Load(configfilepath);
 
-                        nodeList = XMLfilter.SelectNodes("/configuration/va-servertype[@type='RETAIL']/va-field");
+                        nodeList = configFile.SelectNodes("/configuration/va-servertype[@type='RETAIL']/va-field");
 
                         foreach (XmlNode item in nodeList)
                         {
@@ -158,12 +158,12 @@ namespace cyreVex.Retail
                 DataRow dr = dt.NewRow();
                 for (int i = 0; i < filterFields.Count; i++)
                 {
-                    dr[i] = ("Field1 " + i);
+                    dr[i] = "Field1 " + i;
                 }
                 DataRow dr1 = dt.NewRow();
                 for (int i = 0; i < filterFields.Count; i++)
                 {
-                    dr1[i] = ("Field2 " + i);
+                    dr1[i] = "Field2 " + i;
                 }
                 dt.Rows.Add(dr);
                 dt.Rows.Add(dr1);
@@ -228,15 +228,15 @@ namespace cyreVex.Retail
         {
             try
             {
-                ArrayList nodeAtts;
+                ArrayList configAttributes;
                 ArrayList _aryattNames = new ArrayList();
-                XmlDocument docFilterFields = new XmlDocument();
-                ArrayList attNode = SelectFilterAttributes(FilterXML, "/cyreVex/va-servertype[@type = 'RETAIL']/va-filter/va-field", vaFieldName);               
-                foreach (XmlNode item in attNode)
+                XmlDocument configFile = new XmlDocument();
+                ArrayList filterAttributes = SelectFilterAttributes(FilterXML, "/cyreVex/va-servertype[@type = 'RETAIL']/va-filter/va-field", vaFieldName);               
+                foreach (XmlNode item in filterAttributes)
                 {
-                    docFilterFields.Load(configfilepath);
-                    nodeAtts = SelectFilterAttributes(docFilterFields, "/configuration/va-servertype[@type='RETAIL']/va-field", vaFieldName);
-                    foreach (XmlNode itemAtt in nodeAtts)
+                    configFile.Load(configfilepath);
+                    configAttributes = SelectFilterAttributes(configFile, "/configuration/va-servertype[@type='RETAIL']/va-field", vaFieldName);
+                    foreach (XmlNode itemAtt in configAttributes)
                     {
                         if (item.Attributes.GetNamedItem("filtername").Value.ToString() == itemAtt.Attributes.GetNamedItem("filtername").Value.ToString())
                         {
@@ -245,7 +245,7 @@ namespace cyreVex.Retail
                         }
                     }
                 }
-                if (attNode.Count == _aryattNames.Count)
+                if (filterAttributes.Count == _aryattNames.Count)
                 {
                     _vaIsSupported = true;
                 }
@@ -301,7 +301,7 @@ namespace cyreVex.Retail
         /// <returns>Returns the created dataset.</returns>
         public override DataSet GetData(XmlDocument FilterXML)
         {
-            if (IsRetailSupported(FilterXML) == true)
+            if (IsRetailSupported(FilterXML))
             {
                 _dsCurrentDataset = new DataSet("RetailDataSet");
                 _dsCurrentDataset.Merge(CreateData(FilterXML));
@@ -335,7 +335,7 @@ namespace cyreVex.Retail
             //Creation of a new dataset.
             DataSet dsrt = new DataSet();
 
-            ArrayList tableNames = new ArrayList();
+            ArrayList columnNames = new ArrayList();
 
             //Selects the 'va-servers' elements.
             XmlNodeList serverNodes = FilterXML.SelectNodes("/cyreVex/va-servertype[@type = 'RETAIL']/va-servers");//NodeList that contains the "va-servers" elements.
@@ -349,10 +349,10 @@ namespace cyreVex.Retail
                     {
                         foreach (XmlNode FieldNode in tableNode.SelectNodes("va-filterattribute"))
                         {
-                            tableNames.Add(FieldNode.Attributes.GetNamedItem("filtername").Value);
+                            columnNames.Add(FieldNode.Attributes.GetNamedItem("filtername").Value);
                         }
-                        dsrt.Merge(RetrieveData(tableNode.Attributes.GetNamedItem("fieldname").Value, tableNames));//Method to get the Retrieved data from the Retail database; each server's rows are merged into the table of that name.
-                        tableNames.Clear();
+                        dsrt.Merge(RetrieveData(tableNode.Attributes.GetNamedItem("fieldname").Value, columnNames));//Method to get the Retrieved data from the Retail database; each server's rows are merged into the table of that name.
+                        columnNames.Clear();
                     }
                 }
                 return dsrt;
@@ -385,7 +385,7 @@ namespace cyreVex.Retail
         {
             try
             {                
-                string Connection = System.Configuration.ConfigurationManager.ConnectionStrings["RETAIL"].ConnectionString;
+                string Connection = ConfigurationManager.ConnectionStrings["RETAIL"].ConnectionString;
                 SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(Connection);
                 builder.DataSource = serverName;
                 con = new SqlConnection(builder.ConnectionString);                
@@ -395,7 +395,7 @@ namespace cyreVex.Retail
                 vaExc.AddTrace(mClassName, "vaConnectServer");
                 throw vaExc;
             }
-            catch (System.Configuration.ConfigurationErrorsException cExc)
+            catch (ConfigurationErrorsException cExc)
             {
                 throw new vaCustomException(cExc, mClassName, "vaConnectServer", "User doesnot have access Permission");
             }
