@@ -153,9 +153,8 @@ namespace cyreVex.ServerDataAddIn
 
         private void txtRefreshInterval_KeyPress_1(object sender, KeyPressEventArgs e)
         {
-            // Only digits and backspace (char 8) are let through typing; anything else is
-            // swallowed.
-            if (!((e.KeyChar >= '0') && (e.KeyChar <= '9') || (e.KeyChar == (char)8)))
+            // Only digits and backspace are let through typing; anything else is swallowed.
+            if (!((e.KeyChar >= '0') && (e.KeyChar <= '9') || (e.KeyChar == (char)Keys.Back)))
             {
                 e.Handled = true;
             }

@@ -75,12 +75,12 @@ namespace cyreVex.ServerDataAddIn
             {
                 StopTimer();
                 vEx.AddTrace(mClassName, "refreshTimer_Tick");
-                ErrorLog.AddLogEntry(vEx, 1, true);
+                ErrorLog.AddLogEntry(vEx, vaLogLocationEnum.File, true);
             }
             catch (Exception ex)
             {
                 StopTimer();
-                ErrorLog.AddLogEntry(ex, 1, true);
+                ErrorLog.AddLogEntry(ex, vaLogLocationEnum.File, true);
             }
         }
 

@@ -69,7 +69,7 @@ namespace cyreVex.ServerDataAddIn
                     {
                         ArrayList[] servers = new ArrayList[3];
                         ArrayList servernames = new ArrayList();
-                        ArrayList servernames1 = new ArrayList();
+                        ArrayList assetNumbers = new ArrayList();
                         ArrayList serventImage = new ArrayList();
 
                         // Row 0 of each table is skipped, so list entry i comes from table row
@@ -78,11 +78,11 @@ namespace cyreVex.ServerDataAddIn
                         for (int jj = 1; jj < ServerData.Tables[ii].Rows.Count; jj++)
                         {
                             servernames.Add(ServerData.Tables[ii].Rows[jj][0].ToString());
-                            servernames1.Add(ServerData.Tables[ii].Rows[jj][0].ToString());
+                            assetNumbers.Add(ServerData.Tables[ii].Rows[jj][0].ToString());
                             serventImage.Add(ServerData.Tables[ii].Rows[jj][1].ToString());
                         }
                         servers[0] = servernames;
-                        servers[1] = servernames1;
+                        servers[1] = assetNumbers;
                         servers[2] = serventImage;
                         // The whole table is passed as XML, including row 0, so the recordset
                         // holds one more row than the server lists.
@@ -162,7 +162,7 @@ namespace cyreVex.ServerDataAddIn
                 double EthernetPinX = 0.35;
                 // The backbone's start Y grows by 3.825 in for each 20-server block.
                 double EthernetPinY = 3.825 * noOfPages;
-                string EthernetHeigth = " in";
+                string EthernetWidthUnit = " in";
 
                 double ethernetWidth = 7.6;
                 int shapesPerRow = 0;
@@ -219,7 +219,7 @@ namespace cyreVex.ServerDataAddIn
                 // Width is the backbone's vertical length here. The machine code below treats pinY
                 // ± width/2 as its top and bottom edges.
                 vsoEthernetShape.get_CellsSRC((short)Microsoft.Office.Interop.Visio.VisSectionIndices.visSectionObject,
-                    (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowXFormOut, (Int16)Microsoft.Office.Interop.Visio.VisCellIndices.visXFormWidth).FormulaU = Convert.ToString(ethernetWidth, CultureInfo.InvariantCulture) + EthernetHeigth;
+                    (short)Microsoft.Office.Interop.Visio.VisRowIndices.visRowXFormOut, (Int16)Microsoft.Office.Interop.Visio.VisCellIndices.visXFormWidth).FormulaU = Convert.ToString(ethernetWidth, CultureInfo.InvariantCulture) + EthernetWidthUnit;
 
                 ConfigureMachineShapes(vsoPage, vsoServerMaster, currentShapesInThePage, vsoEthernetShape,
                     ethernetWidth, servers, indexFirstMachineShape, dsweb, EthernetPinY);
@@ -231,10 +231,9 @@ namespace cyreVex.ServerDataAddIn
                 vsoPage.PageSheet.get_Cells("PageHeight").FormulaU =
                     Convert.ToString(EthernetPinY + ethernetWidth / 2 + 1, CultureInfo.InvariantCulture) + " in";
 
-                Microsoft.Office.Interop.Visio.DataRecordset displayFields = dsweb;
                 // The label is dropped after the final height is set, because it is placed
                 // relative to the page top.
-                DropPageLabel(displayFields, vsoSystemCenterLabel, vsoPage);
+                DropPageLabel(dsweb, vsoSystemCenterLabel, vsoPage);
                 // The undo scope is committed on success; on an exception, finally cancels it.
                 VisioApp.EndUndoScope(undoScope, true);
                 undoScope = 0;
@@ -288,7 +287,7 @@ namespace cyreVex.ServerDataAddIn
                 {
                     int PageWidthInInches = 11;
                     double LeftMargin = 1.0;
-                    spacingForX = ((double)PageWidthInInches - LeftMargin) / NumberOfMachinesPerRow;
+                    spacingForX = (PageWidthInInches - LeftMargin) / NumberOfMachinesPerRow;
                 }
 
             }
@@ -551,7 +550,7 @@ namespace cyreVex.ServerDataAddIn
             // The backbone loses 1.2 in for each of the 6 rows left empty. For 3 rows it is 7.6 -
             // 3 * 1.2 = 4.0 in.
             ethernetLength = 7.6 - (RowsPerPage - rows) * RowSpacing;
-            ethernetLengthFormula = Convert.ToString(ethernetLength + " in", CultureInfo.InvariantCulture);
+            ethernetLengthFormula = ethernetLength + " in";
             yForConnector = ethernetLength - 0.6;
             Microsoft.Office.Interop.Visio.Shape vsoEthernetShape;
             vsoEthernetShape = vsoPage.Drop(vsoEthernetMaster, 0.35, ethernetPinY);
@@ -701,7 +700,6 @@ namespace cyreVex.ServerDataAddIn
                 // graphic stays as generated.
                 editMaster = targetDataGraphic.Open();
 
-                string mstrName = editMaster.Name;
                 editMaster.DataGraphicHidesText = true;
                 editMaster.DataGraphicHidden = true;
                 editMaster.DataGraphicShowBorder = true;

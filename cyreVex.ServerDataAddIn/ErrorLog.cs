@@ -161,8 +161,7 @@ namespace cyreVex.ServerDataAddIn
         /// <param name="app"> </param>
         public static void AddLogEntry(System.Exception err, int logOption, bool app)
             {
-            string mStrLogPath = string.Empty;
-            mStrLogPath = getLogFilePath(app);
+            string mStrLogPath = getLogFilePath(app);
             try
                 {
                 if (mStrLogPath != string.Empty || logOption == 3)
@@ -212,8 +211,7 @@ namespace cyreVex.ServerDataAddIn
         /// <param name="app"> </param>
         public static void AddLogEntry(vaCustomException vaCustomErr, int logOption, bool app)
             {
-            string mStrLogPath = string.Empty;
-            mStrLogPath = getLogFilePath(app);
+            string mStrLogPath = getLogFilePath(app);
             try
                 {
                 if (mStrLogPath != string.Empty || logOption == 3)

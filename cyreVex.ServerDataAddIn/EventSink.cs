@@ -105,9 +105,8 @@ namespace cyreVex.ServerDataAddIn
 
         private void vsoApplication_PageAdded(Microsoft.Office.Interop.Visio.Page Page)
         {
-            Microsoft.Office.Interop.Visio.Page ActivePage = Page as Microsoft.Office.Interop.Visio.Page;
             // Lets the page grow to fit shapes as they are added.
-            ActivePage.AutoSize = true;
+            Page.AutoSize = true;
         }
 
         /// <summary>
@@ -394,8 +393,7 @@ namespace cyreVex.ServerDataAddIn
             {
                 // Any other exception is wrapped with the class and method name before it
                 // propagates.
-                vaCustomException unMagex = new vaCustomException(ex, mClassName, "ConnectToServerData");
-                throw unMagex;
+                throw new vaCustomException(ex, mClassName, "ConnectToServerData");
             }
         }
 
@@ -820,9 +818,9 @@ namespace cyreVex.ServerDataAddIn
         /// </summary> 
         protected void mnuSettings_Click(Office.CommandBarButton Ctrl, ref bool CancelDefault)
         {
-            using (AddInSettings fmrAddInSettings = new AddInSettings())
+            using (AddInSettings frmAddInSettings = new AddInSettings())
             {
-                fmrAddInSettings.ShowDialog();
+                frmAddInSettings.ShowDialog();
             }
             // The timer exists only after a marker event. When it does, the new interval from
             // settings is applied to it at once.

@@ -285,13 +285,13 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException vEx)
             {
                 vEx.AddTrace(mClassName, "btnFinish_Click");
-                ErrorLog.AddLogEntry(vEx, 1, true);
+                ErrorLog.AddLogEntry(vEx, vaLogLocationEnum.File, true);
                 MessageBox.Show(vEx.CustomMessage, mCaption, MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
             {
                 vaCustomException vEx = new vaCustomException(ex, mClassName, "btnFinish_Click");
-                ErrorLog.AddLogEntry(vEx, 1, true);
+                ErrorLog.AddLogEntry(vEx, vaLogLocationEnum.File, true);
                 MessageBox.Show(vEx.CustomMessage, mCaption, MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
             }
         }

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Globalization;
 using cyreVex.ExceptionHandler;
+using cyrevex_Framework;
 
 namespace cyreVex.ServerDataAddIn
 {
@@ -98,7 +99,7 @@ namespace cyreVex.ServerDataAddIn
                                 catch (vaCustomException VAEx)
                                 {
                                     VAEx.AddTrace(mClassName, "OnToggleButtonAction");
-                                    ErrorLog.AddLogEntry(VAEx, 3, true);
+                                    ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                                     MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
                                     ribbon.InvalidateControl("btnAutoRefresh");
                                 }
@@ -212,8 +213,7 @@ namespace cyreVex.ServerDataAddIn
             }
             catch (Exception ex)
             {
-                vaCustomException VAEx = new vaCustomException(ex, mClassName, "ConnectToServerData");
-                throw VAEx;
+                throw new vaCustomException(ex, mClassName, "ConnectToServerData");
             }
             finally{
                 timer.isRefreshInProgress = false;
@@ -245,13 +245,13 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuServerDataConnector_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
             {
                 vaCustomException VAEx = new vaCustomException(ex, mClassName, "mnuServerDataConnector_Click");
-                ErrorLog.AddLogEntry(ex, 3, true);
+                ErrorLog.AddLogEntry(ex, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
             }
         }
@@ -271,9 +271,8 @@ namespace cyreVex.ServerDataAddIn
                     {
                         vsoApplication.Documents.Add("");
                     }
-                    Boolean IsFilterExistss = IsFilterExists();
                     cyreVexHelper CyreVexHelperObject = new cyreVexHelper(vsoApplication);
-                    CyreVexHelperObject.ConnectFilterWizard(IsFilterExistss);
+                    CyreVexHelperObject.ConnectFilterWizard(IsFilterExists());
                 }
                 else
                 {
@@ -285,7 +284,7 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuSetFilter_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
@@ -314,7 +313,7 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuConfigure_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
@@ -346,7 +345,7 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuChangeFilter_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
@@ -372,13 +371,13 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuRefreshData_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
             {
                 vaCustomException VAEx = new vaCustomException(ex, mClassName, "mnuRefreshData_Click");
-                ErrorLog.AddLogEntry(ex, 3, true);
+                ErrorLog.AddLogEntry(ex, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
             }
             finally
@@ -444,7 +443,7 @@ namespace cyreVex.ServerDataAddIn
             catch (vaCustomException VAEx)
             {
                 VAEx.AddTrace(mClassName, "mnuGenerateDiagram_Click");
-                ErrorLog.AddLogEntry(VAEx, 3, true);
+                ErrorLog.AddLogEntry(VAEx, MessageType.Critical, true);
                 MessageBox.Show(VAEx.CustomMessage, "Visio Add-In for System Center", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
@@ -467,9 +466,9 @@ namespace cyreVex.ServerDataAddIn
                 try
                 {
                     FileInfo helpFile = new FileInfo(Utilities.AddinHelpFile);
-                    Process src = new Process();
-                    src.StartInfo.FileName = helpFile.FullName;
-                    src.Start();                    
+                    Process proc = new Process();
+                    proc.StartInfo.FileName = helpFile.FullName;
+                    proc.Start();                    
                 }
                 catch (Win32Exception ex)
                 {
@@ -532,7 +531,7 @@ namespace cyreVex.ServerDataAddIn
             {
                 if (IsFilterExists())
                 {
-                    cyreVexHelper.FilterXML = (xmlHelper.GetFilterFromPersistedXML(CyreVexHelperObject.GetPersistedFilter()));
+                    cyreVexHelper.FilterXML = xmlHelper.GetFilterFromPersistedXML(CyreVexHelperObject.GetPersistedFilter());
                     return true;
                 }
                 else

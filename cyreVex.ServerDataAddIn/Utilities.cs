@@ -60,7 +60,7 @@ namespace cyreVex.ServerDataAddIn
                 // b=2/c/d=x=y" yields a→1 and b→2, while "c" and "d=x=y" are skipped. Keys and
                 // values keep any spaces around '='.
                 string[] contexts = context.Trim().Split('/');
-                int contextsLength = Convert.ToInt32(contexts.Length);
+                int contextsLength = contexts.Length;
                 for (int i = 0; i < contextsLength; i++)
                 {
                     string nextContext = contexts[i].Trim();
@@ -155,7 +155,6 @@ namespace cyreVex.ServerDataAddIn
         {
             try
             {
-                string assemblyString = string.Empty;
                 XmlDocument filterXML = new XmlDocument();
                 XmlDocument sampleXML = new XmlDocument();
                 ConfigReader configReader = new ConfigReader();
@@ -190,8 +189,7 @@ namespace cyreVex.ServerDataAddIn
                     }
                 }
 
-                assemblyString = filterXML.OuterXml;
-                return assemblyString;
+                return filterXML.OuterXml;
 
             }
             catch (vaCustomException vaEx)
@@ -209,15 +207,15 @@ namespace cyreVex.ServerDataAddIn
         {
             try
             {
-                XmlDocument scomFilterXML = new XmlDocument();
+                XmlDocument serverDefaultFilter = new XmlDocument();
                 string serverFilterXML = Utilities.GetDefaultServerList();
                 // No configured default filter gives null, so callers must check for null.
                 if (string.IsNullOrEmpty(serverFilterXML))
                 {
                     return null;
                 }
-                scomFilterXML.LoadXml(serverFilterXML);
-                return scomFilterXML;
+                serverDefaultFilter.LoadXml(serverFilterXML);
+                return serverDefaultFilter;
             }
             catch (vaCustomException vaEx)
             {

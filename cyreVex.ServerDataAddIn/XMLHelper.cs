@@ -23,11 +23,10 @@ namespace cyreVex.ServerDataAddIn
         {
             string ServerType;
 
-            XmlDocument xFilterConfigDoc =  CreateXmlDocument();
             // The root must exist before any Insert, because VerifyParameters rejects a document
             // whose last child is still the declaration, and every path below is resolved under
             // this root.
-            xFilterConfigDoc = CreateXmlDocument("cyreVex");
+            XmlDocument xFilterConfigDoc = CreateXmlDocument("cyreVex");
 
             DataTable dtServerTypes = dtFilterData.Tables["va-servertype"];
             DataTable dtServerData = dtFilterData.Tables["va-servers"];
@@ -35,7 +34,7 @@ namespace cyreVex.ServerDataAddIn
             DataTable dtFilterAttributes = dtFilterData.Tables["va-filterattribute"];
             // When IsFinal is false this stays true, so every server type is written and carries
             // its IsSelected value as an attribute.
-            bool isLast=true;
+            bool isSelected=true;
 
             for (int iter =0; iter<dtServerTypes.Rows.Count ;iter ++)
             {
@@ -43,10 +42,10 @@ namespace cyreVex.ServerDataAddIn
                 {
                     // Only selected types are kept. The cast needs a boolean in every row; a
                     // DBNull throws InvalidCastException.
-                    isLast=(bool) dtServerTypes.Rows[iter]["IsSelected"];
+                    isSelected=(bool) dtServerTypes.Rows[iter]["IsSelected"];
                 }
 
-                if (isLast)
+                if (isSelected)
                 {
                     ServerType = dtServerTypes.Rows[iter][0].ToString();
                     // A single-segment path always appends a new va-servertype under the root, one
@@ -95,8 +94,7 @@ namespace cyreVex.ServerDataAddIn
 
         private DataTable FilterServerTypeData(DataTable dtData, string serverType, bool IsFinal)
         {
-            string TableName=string.Empty;
-            TableName = dtData.TableName;
+            string TableName = dtData.TableName;
             DataTable newdt;
 
             // A table that no saved entry filled has no columns, so no type has rows in it.
@@ -209,9 +207,7 @@ namespace cyreVex.ServerDataAddIn
                 Filterdata.Tables.Add(dtServerData.Copy());
                 Filterdata.Tables.Add(dtField.Copy());
                 Filterdata.Tables.Add(dtFilterAttribute.Copy());
-                XmlDocument xdoc = CreateXmlDocument(Filterdata, true);
-
-                return xdoc;
+                return CreateXmlDocument(Filterdata, true);
             }
             catch (vaCustomException ex)
             {
@@ -239,18 +235,18 @@ namespace cyreVex.ServerDataAddIn
             // none yet, as when the lists before this one were empty.
             try
             {
-                XmlNode ndList = null;
+                XmlNode firstNode = null;
                 if (nodelist == null)
                     return dtData;
                 else
                 {
-                    ndList = nodelist.Item(0);
-                    if (ndList == null)
+                    firstNode = nodelist.Item(0);
+                    if (firstNode == null)
                         return dtData;
                     else
                     {
                         //Checking whether there exists any attributes for the nodes present within the XmlNodeList
-                        XmlAttributeCollection attrList = ndList.Attributes;
+                        XmlAttributeCollection attrList = firstNode.Attributes;
                         if (attrList == null)
                             return dtData;
                         else if (attrList.Count == 0)
@@ -266,9 +262,9 @@ namespace cyreVex.ServerDataAddIn
                                     // "false" converts on assignment and the column works in
                                     // "IsSelected=true" filters.
                                     if (xatr.Name == "IsSelected")
-                                        dtData.Columns.Add(xatr.Name, System.Type.GetType("System.Boolean"));
+                                        dtData.Columns.Add(xatr.Name, typeof(bool));
                                     else
-                                        dtData.Columns.Add(xatr.Name, System.Type.GetType("System.String"));
+                                        dtData.Columns.Add(xatr.Name, typeof(string));
                                 }
                                 //Adding few custom columns to the datatable
                                 if (!dtData.Columns.Contains("IsSelected"))
@@ -276,11 +272,11 @@ namespace cyreVex.ServerDataAddIn
                                     // These columns are added only when the XML lacks them, so a
                                     // node that already carries them does not cause a duplicate
                                     // column.
-                                    dtData.Columns.Add("IsSelected", System.Type.GetType("System.Boolean"));
+                                    dtData.Columns.Add("IsSelected", typeof(bool));
                                 }
                                 if (!dtData.Columns.Contains("ServerType"))
                                 {
-                                    dtData.Columns.Add("ServerType", System.Type.GetType("System.String"));
+                                    dtData.Columns.Add("ServerType", typeof(string));
                                 }
                             }
 
@@ -326,18 +322,18 @@ namespace cyreVex.ServerDataAddIn
         {
             try
             {
-                XmlNode ndList = null;
+                XmlNode firstNode = null;
                 if (nodelist == null)
                     return dtData;
                 else
                 {
-                    ndList = nodelist.Item(0);
-                    if (ndList == null)
+                    firstNode = nodelist.Item(0);
+                    if (firstNode == null)
                         return dtData;
                     else
                     {
                         //Checking whether there exists any attributes for the nodes present within the XmlNodeList
-                        XmlAttributeCollection attrList = ndList.Attributes;
+                        XmlAttributeCollection attrList = firstNode.Attributes;
                         if (attrList == null)
                             return dtData;
                         else if (attrList.Count == 0)
@@ -353,8 +349,8 @@ namespace cyreVex.ServerDataAddIn
                                 }
                                 //Adding few custom columns to the datatable
 
-                                dtData.Columns.Add("IsSelected", System.Type.GetType("System.Boolean"));
-                                dtData.Columns.Add("ServerType", System.Type.GetType("System.String"));
+                                dtData.Columns.Add("IsSelected", typeof(bool));
+                                dtData.Columns.Add("ServerType", typeof(string));
                             }
 
                             DataRow dr = null;
@@ -406,7 +402,7 @@ namespace cyreVex.ServerDataAddIn
             try
             {
                 if (IsAddColumn || !dtFieldAttributes.Columns.Contains("Field"))
-                    dtFieldAttributes.Columns.Add("Field", System.Type.GetType("System.String"));
+                    dtFieldAttributes.Columns.Add("Field", typeof(string));
                 //Iterate each of the rows present in the datatable created for the Attributes
                 for (int iter = 0; iter < dtFieldAttributes.Rows.Count; iter++)
                 {
@@ -523,9 +519,7 @@ namespace cyreVex.ServerDataAddIn
             }
 
             //create the element var
-            XmlNode retNode = InsertNode(node, segments, numExists);
-
-            return retNode;
+            return InsertNode(node, segments, numExists);
         }
 
         public static void Insert(XmlDocument doc, string xpath, string field, string val)
@@ -598,9 +592,7 @@ namespace cyreVex.ServerDataAddIn
         {
             XmlDocument doc = node.OwnerDocument;
 
-            XmlAttribute attr = null;
-
-            attr = doc.CreateAttribute(attributeName);
+            XmlAttribute attr = doc.CreateAttribute(attributeName);
             attr.Value = value;
 
             node.Attributes.SetNamedItem(attr);
@@ -635,10 +627,7 @@ namespace cyreVex.ServerDataAddIn
                     if (n.Name == segments[idx])
                     {
                         //we have to go in deeper (might already exist)
-                        element = InsertNode(n, segments, idx + 1);
-                        //grab the document object
-                        XmlNode nd = element;
-                        return nd;
+                        return InsertNode(n, segments, idx + 1);
                     }
                 }
             }
@@ -670,11 +659,9 @@ namespace cyreVex.ServerDataAddIn
             IsValidFilterXML = true;
 
             //Creting a reader for the Filter XML document
-            XmlReader FilterXmlDocument = XmlReader.Create(new System.IO.StringReader(xml));
-            XmlValidatingReader valReader = new XmlValidatingReader(FilterXmlDocument);
-            string filterSchema;
-
-            filterSchema = AppDomain.CurrentDomain.BaseDirectory + "..\\..\\..\\cyreVex.Framework\\ServerFilterSchema.xsd";
+            XmlReader filterXmlReader = XmlReader.Create(new System.IO.StringReader(xml));
+            XmlValidatingReader valReader = new XmlValidatingReader(filterXmlReader);
+            string filterSchema = AppDomain.CurrentDomain.BaseDirectory + "..\\..\\..\\cyreVex.Framework\\ServerFilterSchema.xsd";
 
             // With the ValidationEventHandler attached below, schema problems go to the handler
             // and reading continues instead of throwing; malformed XML still throws XmlException.

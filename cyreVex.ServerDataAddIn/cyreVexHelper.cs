@@ -43,7 +43,7 @@ namespace cyreVex.ServerDataAddIn
         /// Static, so the filters and the changed flag are shared by every helper instance.
         /// </summary>
         private static XmlDocument filterXML;
-        private static XmlDocument rawServerfilterXML;
+        private static XmlDocument wizardFilterXML;
         private const string mClassName = "cyreVexHelper";
         private static bool serverListChanged;
 
@@ -101,8 +101,7 @@ namespace cyreVex.ServerDataAddIn
             string url = string.Empty;
             try
             {
-                string appsettingsPath = string.Empty;
-                appsettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+                string appsettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                     "\\Visio Add-In for System Center\\Settings.xml";
 
                 // With no settings file the result stays empty; no file is created.
@@ -114,10 +113,10 @@ namespace cyreVex.ServerDataAddIn
                     XmlNodeList ListNodes = xmlSettings.SelectNodes("appSettings/url");
 
                     // If several url nodes exist, the last one wins.
-                    foreach (XmlNode XmlNode in ListNodes)
+                    foreach (XmlNode urlNode in ListNodes)
                     {
                         // Takes the first attribute by position, whatever its name.
-                        url = XmlNode.Attributes[0].Value;
+                        url = urlNode.Attributes[0].Value;
                     }
                 }
             }
@@ -138,8 +137,7 @@ namespace cyreVex.ServerDataAddIn
         {
             try
             {
-                string appsettingsPath = string.Empty;
-                appsettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+                string appsettingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                     "\\Visio Add-In for System Center\\Settings.xml";
 
                 // Without an existing settings file nothing is written, so the url is silently
@@ -151,11 +149,11 @@ namespace cyreVex.ServerDataAddIn
                     xmlSettings.Load(appsettingsPath);
                     XmlNodeList ListNodes = xmlSettings.SelectNodes("appSettings/url");
 
-                    foreach (XmlNode XmlNode in ListNodes)
+                    foreach (XmlNode urlNode in ListNodes)
                     {
                         // Every url node is overwritten, so the file stays consistent with what
                         // GetUrl returns.
-                        XmlNode.Attributes[0].Value = url;
+                        urlNode.Attributes[0].Value = url;
                     }
 
                     xmlSettings.Save(appsettingsPath);
@@ -218,8 +216,8 @@ namespace cyreVex.ServerDataAddIn
         }
         public static XmlDocument WizardFilterXML
         {
-            set { rawServerfilterXML = value; }
-            get { return rawServerfilterXML; }
+            set { wizardFilterXML = value; }
+            get { return wizardFilterXML; }
         }
 
 
@@ -500,7 +498,7 @@ namespace cyreVex.ServerDataAddIn
                 {
                     if (attrCol[i].Name == "ServerFilter")
                     {
-                        serverFilter = attrCol[i].Value.ToString();
+                        serverFilter = attrCol[i].Value;
                     }
                 }
                 // Without a ServerFilter attribute the string is still empty and LoadXml throws,

@@ -289,7 +289,7 @@ namespace cyreVex.ServerDataAddIn
 
         private void ShowError(vaCustomException vEx)
         {
-            ErrorLog.AddLogEntry(vEx, 1, true);
+            ErrorLog.AddLogEntry(vEx, vaLogLocationEnum.File, true);
             MessageBox.Show(vEx.CustomMessage, mCaption, MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
         }
 
