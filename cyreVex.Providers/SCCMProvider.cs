@@ -6,7 +6,7 @@ using cyreVex.Providers.cyreVex.Providers;
 namespace cyreVex.Providers
 {
     /// <summary>
-    /// Summary description for vaSCCMProvider
+    /// Summary description for SCCMProvider
     /// </summary>
     public class SCCMProvider : ServerProvider
     {

@@ -313,11 +313,11 @@ namespace cyreVex.Providers
         /// The argument is the server name passed to the connection settings; credentials come from
         /// the "SCOM" connection string.
         /// </summary>
-        private void vaConnectServer(string connectionString)
+        private void vaConnectServer(string serverName)
         {
             try
             {
-                ManagementGroupConnectionSettings ManagementGroupConnectionSetting = new ManagementGroupConnectionSettings(connectionString);
+                ManagementGroupConnectionSettings ManagementGroupConnectionSetting = new ManagementGroupConnectionSettings(serverName);
                 string vaConnectionString = ConfigurationManager.ConnectionStrings["SCOM"].ConnectionString;
                 // Expects exactly "Domain=...;UserName=...;password=..." in that order; the
                 // prefixes are matched case-sensitively, and fewer than three parts throws an

@@ -15,7 +15,7 @@ namespace cyreVex.Providers
         /// Each provider receives the parsed filter request and returns one DataSet holding one
         /// table per requested field.
         /// </summary>
-        public abstract DataSet GetData(XmlDocument strFilterXML);
+        public abstract DataSet GetData(XmlDocument FilterXML);
 
         public abstract string GetSchema();
 

@@ -58,7 +58,7 @@ namespace cyreVex.ServerDataAddIn
 
         #region Constructors
         /// <summary>
-        /// Constructor of EventSync class.
+        /// Constructor of EventSink class.
         /// </summary>
         /// <param name="ribbon"></param>
         public EventSink(Ribbon ribbon)

@@ -13,7 +13,7 @@ using Settings = cyreVex.ServerDataAddIn.Properties.Settings;
 namespace cyreVex.Tests
 {
     /// <summary>
-    /// The add-in's jobs, run through its ribbon, menu and document events in the Visio stand-in.
+    /// What the add-in does, run through its ribbon, menu and document events in the Visio stand-in.
     /// </summary>
     public class AddInTests
     {
